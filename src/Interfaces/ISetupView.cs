@@ -1,0 +1,7 @@
+namespace wellevia.Interfaces
+{
+    public interface ISetupView
+    {
+        void SetBusyState(bool value);
+    }
+}
