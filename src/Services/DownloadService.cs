@@ -10,7 +10,7 @@ namespace wellevia.Services
 {
     internal class DownloadService
     {
-        private const string XmlUrl = "https://www.wellevia.example/updates.xml";
+        private static readonly string XmlUrl = Environment.GetEnvironmentVariable("WELLEVIA_UPDATES_URL") ?? "https://www.wellevia.example/updates.xml";
 
         internal string Version { get; set; }
         internal string Size { get; set; }
