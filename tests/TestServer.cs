@@ -25,7 +25,8 @@ namespace wellevia.Tests
         internal string Status { get; set; }
         internal byte[] Body { get; set; }
         internal string RequestLine { get; private set; }
-        internal string Address => "http://127.0.0.1:" + ((IPEndPoint)m_Listener.LocalEndpoint).Port;
+        internal int Port => ((IPEndPoint)m_Listener.LocalEndpoint).Port;
+        internal string Address => "http://127.0.0.1:" + Port;
 
         private void Serve()
         {

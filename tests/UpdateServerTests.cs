@@ -51,7 +51,7 @@ namespace wellevia.Tests
                 SetupViewModel vm = new SetupViewModel();
                 vm.ActionCommand.Execute("proxy");
                 vm.ProxyServer = "127.0.0.1";
-                vm.ProxyPort = new Uri(proxy.Address).Port.ToString();
+                vm.ProxyPort = proxy.Port.ToString();
 
                 Next(vm);
                 Assert.Equal($"GET {UpdatesUrl} HTTP/1.1", proxy.RequestLine);
