@@ -32,19 +32,19 @@ namespace wellevia
 
         private void TaskSchedulerUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs ex)
         {
-            ShowErrorMessageBox(ex.GetType(), ex.Exception.ToString());
+            ShowErrorMessageBox(ex.Exception.GetType(), ex.Exception.ToString());
             Environment.Exit(0);
         }
 
         private void CurrentDomainUnhandledException(object sender, UnhandledExceptionEventArgs ex)
         {
-            ShowErrorMessageBox(ex.GetType(), ex.ExceptionObject.ToString());
+            ShowErrorMessageBox(ex.ExceptionObject.GetType(), ex.ExceptionObject.ToString());
             Environment.Exit(0);
         }
 
         private void CurrentDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs ex)
         {
-            ShowErrorMessageBox(ex.GetType(), ex.Exception.ToString());
+            ShowErrorMessageBox(ex.Exception.GetType(), ex.Exception.ToString());
             ex.Handled = true;
             Environment.Exit(0);
         }

@@ -29,6 +29,8 @@ namespace wellevia.Tests
         public void FailedVersionCheckShowsTheErrorPageAndBackClearsIt()
         {
             SetupViewModel vm = new SetupViewModel();
+            int errorTextChanges = 0;
+            vm.PropertyChanged += (sender, e) => errorTextChanges += e.PropertyName == nameof(vm.ErrorText) ? 1 : 0;
             foreach ((string status, string body, string failure) in new[] { ("404 Not Found", "", "404"), ("200 OK", "no updates here", "XML") })
             {
                 Updates.Status = status;
@@ -41,6 +43,8 @@ namespace wellevia.Tests
                 Assert.Same(vm.Pages[0], vm.CurrentPage);
                 Assert.Null(vm.ErrorText);
             }
+            // The bound error page hears of each new error and of its clearing.
+            Assert.Equal(4, errorTextChanges);
         }
 
         [Fact]

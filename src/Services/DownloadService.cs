@@ -58,7 +58,7 @@ namespace wellevia.Services
         {
             Error = null;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            HttpWebResponse response = GetHttpsWebResponse();
+            using HttpWebResponse response = GetHttpsWebResponse();
             if (response != null)
             {
                 Stream responseStream = response.GetResponseStream();

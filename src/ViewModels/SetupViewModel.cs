@@ -24,6 +24,9 @@ namespace wellevia.ViewModels
         public bool CheckStart { get; set; } = true;
         private List<string> m_Folders;
         private bool m_IsBusy;
+        private string m_Version;
+        private string m_Size;
+        private string m_ErrorText;
 
         internal SetupViewModel()
         {
@@ -69,9 +72,25 @@ namespace wellevia.ViewModels
             }
         }
 
-        public string Version { get; set; }
+        public string Version
+        {
+            get => m_Version;
+            set
+            {
+                m_Version = value;
+                OnPropertyChanged(nameof(Version));
+            }
+        }
 
-        public string Size { get; set; }
+        public string Size
+        {
+            get => m_Size;
+            set
+            {
+                m_Size = value;
+                OnPropertyChanged(nameof(Size));
+            }
+        }
 
         public List<string> Folders => m_Folders ??= new List<string>
             {
@@ -80,7 +99,15 @@ namespace wellevia.ViewModels
                 Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Wellevia")
             };
 
-        public string ErrorText { get; set; }
+        public string ErrorText
+        {
+            get => m_ErrorText;
+            set
+            {
+                m_ErrorText = value;
+                OnPropertyChanged(nameof(ErrorText));
+            }
+        }
 
         public string ProxyServer
         {
